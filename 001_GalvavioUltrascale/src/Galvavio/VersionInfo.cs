@@ -1,0 +1,15 @@
+using System;
+
+namespace Galvavio
+{
+	/// <summary>
+	/// Build version constants for the desktop assembly.
+	/// </summary>
+	class VersionInfo
+	{
+		public const int	BuildDay = 4;
+		public const int	BuildMonth = 11;
+		public const int 	BuildYear = 2011;
+		public const string Version = "6.6.0.3318";
+	}
+}
