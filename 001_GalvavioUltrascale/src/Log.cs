@@ -92,42 +92,42 @@ namespace Galvavio.Ultrascale
         {
             // Relies on the numeric order of LogLevel. A message is written only when the
             // configured level is at least the message's own level.
-            if (Settings.Log.LogLevel < LogLevel.Error) return;
+            if (Settings.Log.LogLevel < LogLevel.Errors) return;
             log("ERR  :" + message);
         }
         public static void Error(Exception e)
         {
-            if (Settings.Log.LogLevel < LogLevel.Error) return;
+            if (Settings.Log.LogLevel < LogLevel.Errors) return;
             log("ERR  :" + e.ToString());
         }
         public static void Info(string message)
         {
-            if (Settings.Log.LogLevel < LogLevel.Info) return;
+            if (Settings.Log.LogLevel < LogLevel.AllExceptTrace) return;
             log("INFO :" + message);
         }
         public static void Info(string message, object p1)
         {
-            if (Settings.Log.LogLevel < LogLevel.Info) return;
+            if (Settings.Log.LogLevel < LogLevel.AllExceptTrace) return;
             log("INFO :" + String.Format(message, p1));
         }
         public static void Info(string message, object p1, object p2)
         {
-            if (Settings.Log.LogLevel < LogLevel.Info) return;
+            if (Settings.Log.LogLevel < LogLevel.AllExceptTrace) return;
             log("INFO :" + String.Format(message, p1, p2));
         }
         public static void Info(string message, object p1, object p2, object p3)
         {
-            if (Settings.Log.LogLevel < LogLevel.Info) return;
+            if (Settings.Log.LogLevel < LogLevel.AllExceptTrace) return;
             log("INFO :" + String.Format(message, p1, p2, p3));
         }
         public static void Warning(string message)
         {
-            if (Settings.Log.LogLevel < LogLevel.Warning) return;
+            if (Settings.Log.LogLevel < LogLevel.ErrorsAndWarnings) return;
             log("WARN :" + message);
         }
         public static void Trace(string message)
         {
-            if (Settings.Log.LogLevel < LogLevel.Trace) return;
+            if (Settings.Log.LogLevel < LogLevel.All) return;
 
             log("TRACE:" + message);
         }

@@ -128,7 +128,7 @@ namespace XFDesktopEngineSample
           case "afpconverttograyscale":
             if(splitParam[1] == "true") {
               // Flags are OR-ed into the field, so repeating the option cannot clear a flag that
-              // is already set. The field starts with UseNamedType, and that flag stays set.
+              // is already set. The field starts with UseNativeRasterFonts, and that flag stays set.
               afpOutputFlags |= AFPFlags.ConvertColorsToGrayscale;
               if (printInfo)
                 Console.Out.WriteLine("Flag Engine.AFPFlags.ConvertColorsToGrayscale is set.");
@@ -245,12 +245,12 @@ namespace XFDesktopEngineSample
             // This is the boolean form of referenceresolvertype. Values other than "true" and
             // "false" leave the current resolver type unchanged.
             if(splitParam[1] == "false") {
-              referenceResolverType = ReferenceResolverType.SerialResolver;
+              referenceResolverType = ReferenceResolverType.Serial;
               if (printInfo)
                 Console.Out.WriteLine("Serial resolver is enabled.");
             }
             else if(splitParam[1] == "true") {
-              referenceResolverType = ReferenceResolverType.ParallelResolver;
+              referenceResolverType = ReferenceResolverType.Parallel;
               if (printInfo)
                 Console.Out.WriteLine("Resolver thread is enabled.");
             }
@@ -259,12 +259,12 @@ namespace XFDesktopEngineSample
             // Matching is case-sensitive here, unlike most enumerated options, which upper-case
             // the value first.
             if(splitParam[1] == "parallel") {
-              referenceResolverType = ReferenceResolverType.ParallelResolver;
+              referenceResolverType = ReferenceResolverType.Parallel;
               if (printInfo)
                 Console.Out.WriteLine("Resolver thread is enabled.");
             }
             else if(splitParam[1] == "serial") {
-              referenceResolverType = ReferenceResolverType.SerialResolver;
+              referenceResolverType = ReferenceResolverType.Serial;
               if (printInfo)
                 Console.Out.WriteLine("Serial resolver is enabled.");
             }
@@ -283,26 +283,26 @@ namespace XFDesktopEngineSample
             break;
           case "imageerrors":
             // Values that are not recognized leave the previous mode in place. The default mode is
-            // IEHM_USESTOCK.
+            // IgnoreAndDisplayImageNotFound.
             if(splitParam[1].ToUpper() == "THROW") {
-              imgErrMode = ImageErrorsHandlingMode.IEHM_THROW;
+              imgErrMode = ImageErrorsHandlingMode.ThrowError;
               if (printInfo)
                 Console.Out.WriteLine("Image errors will be reported.");
             }
             else if(splitParam[1].ToUpper() == "IGNORE") {
-              imgErrMode = ImageErrorsHandlingMode.IEHM_IGNORE;
+              imgErrMode = ImageErrorsHandlingMode.Ignore;
               if (printInfo)
                 Console.Out.WriteLine("Image errors will be ignored.");
             }
             else if(splitParam[1].ToUpper() == "USESTOCK") {
-              imgErrMode = ImageErrorsHandlingMode.IEHM_USESTOCK;
+              imgErrMode = ImageErrorsHandlingMode.IgnoreAndDisplayImageNotFound;
               if (printInfo)
                 Console.Out.WriteLine("A stock image will be used whenever an image is not found.");
             }
             break;
           case "encodercompressiontype":
             if(splitParam[1].ToUpper() == "NONE") {
-              encCompType = CompressionAlgorithm.NONE;
+              encCompType = CompressionAlgorithm.None;
               if (printInfo)
                 Console.Out.WriteLine("Compression set to {0}", splitParam[1]);
             }
@@ -372,9 +372,9 @@ namespace XFDesktopEngineSample
             break;
           case "xsltengine":
             // DOTNET and DOTNET20 both select the same engine. Any unrecognized value keeps the
-            // current engine, which defaults to DotNet2.
+            // current engine, which defaults to DotNet20.
             if(splitParam[1].ToUpper() == "DOTNET20" || splitParam[1].ToUpper() == "DOTNET") {
-              xsltEngine = XsltEngine.DotNet2;
+              xsltEngine = XsltEngine.DotNet20;
               if (printInfo)
                 Console.Out.WriteLine("Using .NET XSLT processing engine.");
             }
@@ -648,7 +648,7 @@ namespace XFDesktopEngineSample
     /// </summary>
     private int   pageIdx = -1;
 
-    private AFPFlags  afpOutputFlags = AFPFlags.UseNamedType;
+    private AFPFlags  afpOutputFlags = AFPFlags.UseNativeRasterFonts;
     private PDFFlags  pdfOutputFlags;        
     
     private PDFPermissionFlags  pdfPermissionsFlags;    
@@ -658,12 +658,12 @@ namespace XFDesktopEngineSample
     /// The parallel resolver is the default, and only useresolverthread or referenceresolvertype
     /// change it.
     /// </summary>
-    private ReferenceResolverType referenceResolverType = ReferenceResolverType.ParallelResolver;
+    private ReferenceResolverType referenceResolverType = ReferenceResolverType.Parallel;
     private bool preloadDocument;
 
-    private ImageErrorsHandlingMode imgErrMode = ImageErrorsHandlingMode.IEHM_USESTOCK;
+    private ImageErrorsHandlingMode imgErrMode = ImageErrorsHandlingMode.IgnoreAndDisplayImageNotFound;
 
-    private CompressionAlgorithm encCompType = CompressionAlgorithm.NONE;
+    private CompressionAlgorithm encCompType = CompressionAlgorithm.None;
 
     public string templateName = "";
     public string serverTemplateID = "";
@@ -677,7 +677,7 @@ namespace XFDesktopEngineSample
     /// </summary>
     private string userName = "Guest";
     private string password = "";
-    private XsltEngine xsltEngine = XsltEngine.DotNet2;
+    private XsltEngine xsltEngine = XsltEngine.DotNet20;
 
     private string languageID = "";
 

@@ -153,12 +153,12 @@ namespace XFDesktopEngineSample
                     }
                 }
 
-                // an XML input without any template is rendered as an XIF document
+                // an XML input without any template is rendered as a WordML document
                 if (cmd.inputFormat == Engine.InputFormat.XML && CommandLineParameters.IsNullOrEmpty(cmd.templateName) && CommandLineParameters.IsNullOrEmpty(cmd.serverTemplateID))
                 {
                     // With no local template and no server template, XML input is handed to the
-                    // engine as XIF rather than as template data.
-                    cmd.inputFormat = Engine.InputFormat.XIF;
+                    // engine as WordML rather than as template data.
+                    cmd.inputFormat = Engine.InputFormat.WordML;
                 }
 
                 bool isDefaultOutputFormat = false;
@@ -229,7 +229,7 @@ namespace XFDesktopEngineSample
                         else
                         {
                             outFile = args[i + 1];
-                            cmd.outputFormat = Engine.OutputFormat.XAP;
+                            cmd.outputFormat = Engine.OutputFormat.Silverlight;
                             args[i] = string.Empty;
                             args[i + 1] = string.Empty;
                         }
@@ -242,7 +242,7 @@ namespace XFDesktopEngineSample
                         else
                         {
                             outFile = args[i + 1];
-                            cmd.outputFormat = Engine.OutputFormat.PS;
+                            cmd.outputFormat = Engine.OutputFormat.POSTSCRIPT;
                             args[i] = string.Empty;
                             args[i + 1] = string.Empty;
                         }
@@ -532,20 +532,20 @@ namespace XFDesktopEngineSample
         }
 
         /// <summary>
-        /// Matching is case-sensitive, as above. ".doc" is read as XIF. ".docx" does not end with
-        /// ".doc", so the two checks do not clash, and ".eps" and ".ps" both map to PostScript. Any
+        /// Matching is case-sensitive, as above. ".doc" is read as WordML. ".docx" does not end with
+        /// ".doc", so the two checks do not clash, and ".eps" and ".ps" both map to EPS. Any
         /// other extension throws.
         /// </summary>
         private static Engine.InputFormat detectInputFormat(string inFile)
         {
             if (inFile.EndsWith(".xml")) return Engine.InputFormat.XML;
-            if (inFile.EndsWith(".doc")) return Engine.InputFormat.XIF;
+            if (inFile.EndsWith(".doc")) return Engine.InputFormat.WordML;
             if (inFile.EndsWith(".fo")) return Engine.InputFormat.XSLFO;
             if (inFile.EndsWith(".svg")) return Engine.InputFormat.SVG;
-            if (inFile.EndsWith(".docx")) return Engine.InputFormat.DOCX;
+            if (inFile.EndsWith(".docx")) return Engine.InputFormat.DocX;
             if (inFile.EndsWith(".pdf")) return Engine.InputFormat.PDF;
             if (inFile.EndsWith(".html") || inFile.EndsWith(".htm")) return Engine.InputFormat.HTML;
-            if (inFile.EndsWith(".eps") || inFile.EndsWith(".ps")) return Engine.InputFormat.PostScript;
+            if (inFile.EndsWith(".eps") || inFile.EndsWith(".ps")) return Engine.InputFormat.EPS;
             if (inFile.EndsWith(".dal")) return Engine.InputFormat.DAL;
 
             throw new Exception("Unrecognized input file extension.");
