@@ -39,6 +39,7 @@ namespace Galvavio.Ultrascale
 			xfd.Load(xfdStream);
 
 			XmlDocument xsl = new XmlDocument();
+			xsl.PreserveWhitespace = true;
 			XmlElement stylesheet = xsl.CreateElement("xsl", "stylesheet", XSLNS);
 			stylesheet.SetAttribute("version", "1.0");
 			// The namespaces declared on the form template's root stay in scope for its children.
