@@ -2,7 +2,9 @@
  * Stand-in for the native renderer that Imports.cs calls (Galvavio.UltrascaleM.dll,
  * Galvavio.Ultrascale.WinCtrlM.dll and User32.dll, mapped here by
  * Galvavio.Ultrascale.Desktop.dll.config). It lays out nothing: render writes one header line
- * naming what it was asked, then the input bytes unchanged. It judges no licence key.
+ * naming what it was asked, then the input bytes unchanged. The viewer and editor are a plain
+ * record per control (document text, size, options, toolbar); no window is drawn. It judges no
+ * licence key.
  */
 #include <stdint.h>
 #include <stdio.h>
@@ -179,4 +181,252 @@ int render(IStream *input, IStream *output, const InprocRenderingParams *p, wcha
 	free(baseUrl);
 	free(data);
 	return *errMsg ? 0 : 1;
+}
+
+/* UTF-8 (a BOM skipped) to a malloc'd UTF-16 string. */
+static wchar16 *utf16(const unsigned char *s, size_t n, size_t *length)
+{
+	wchar16 *out = malloc((n + 1) * 2);
+	size_t i = 0, o = 0;
+	if (n >= 3 && s[0] == 0xEF && s[1] == 0xBB && s[2] == 0xBF)
+		i = 3;
+	while (i < n)
+	{
+		uint32_t c = s[i++];
+		int extra = c >= 0xF0 ? 3 : c >= 0xE0 ? 2 : c >= 0xC0 ? 1 : 0;
+		if (extra)
+			c &= 0x3F >> extra;
+		while (extra-- > 0 && i < n)
+			c = (c << 6) | (s[i++] & 0x3F);
+		if (c >= 0x10000)
+		{
+			c -= 0x10000;
+			out[o++] = (wchar16)(0xD800 + (c >> 10));
+			out[o++] = (wchar16)(0xDC00 + (c & 0x3FF));
+		}
+		else
+			out[o++] = (wchar16)c;
+	}
+	out[o] = 0;
+	*length = o;
+	return out;
+}
+
+#define TOOLBAR_BUTTONS 16
+
+/* What a viewer or editor holds. */
+typedef struct
+{
+	int kind; /* 0 viewer, 1 XSL-FO editor, 2 form template editor */
+	int width, height, options, idles;
+	wchar16 *document;
+	size_t length;
+	int buttons;
+	int enabled[TOOLBAR_BUTTONS], hidden[TOOLBAR_BUTTONS];
+	int fontTypeEnabled, fontTypeHidden, fontSizeEnabled, fontSizeHidden;
+} Control;
+
+static wchar16 *autotext;
+static size_t autotextLength;
+static void *focus;
+
+static Control *create(int kind, int options, wchar16 **errMsg)
+{
+	Control *c = calloc(1, sizeof(Control));
+	int i;
+	c->kind = kind;
+	c->options = options;
+	c->buttons = TOOLBAR_BUTTONS;
+	for (i = 0; i < TOOLBAR_BUTTONS; i++)
+		c->enabled[i] = 1;
+	c->fontTypeEnabled = c->fontSizeEnabled = 1;
+	*errMsg = NULL;
+	return c;
+}
+
+void *XFCreateViewerCtrl(void *parent, const wchar16 *licenseKey, const wchar16 *language, int options, wchar16 **errMsg)
+{
+	return create(0, options, errMsg);
+}
+
+void *XFCreateFOEditorCtrl(void *parent, const wchar16 *licenseKey, const wchar16 *language, int options, wchar16 **errMsg)
+{
+	return create(1, options, errMsg);
+}
+
+void *XFCreateXFDEditorCtrl(void *parent, const wchar16 *licenseKey, const wchar16 *language, int options, wchar16 **errMsg)
+{
+	return create(2, options, errMsg);
+}
+
+void XFResizeCtrl(Control *c, int width, int height)
+{
+	c->width = width;
+	c->height = height;
+}
+
+static void setDocument(Control *c, wchar16 *text, size_t length, int options)
+{
+	free(c->document);
+	c->document = text;
+	c->length = length;
+	c->options = options;
+}
+
+/* Returns the control, or NULL with errMsg set when the file cannot be read. */
+void *XFLoadFile(Control *c, const wchar16 *fileName, int options, wchar16 **errMsg)
+{
+	char *name = utf8(fileName);
+	FILE *f = fopen(name, "rb");
+	unsigned char *data;
+	wchar16 *text;
+	size_t n, length;
+
+	free(name);
+	*errMsg = NULL;
+	if (!f)
+	{
+		*errMsg = bstr_ascii("The file cannot be read.");
+		return NULL;
+	}
+	fseek(f, 0, SEEK_END);
+	n = (size_t)ftell(f);
+	fseek(f, 0, SEEK_SET);
+	data = malloc(n + 1);
+	n = fread(data, 1, n, f);
+	fclose(f);
+	text = utf16(data, n, &length);
+	setDocument(c, text, length, options);
+	free(data);
+	return c;
+}
+
+void *XFLoadBuffer(Control *c, const wchar16 *xml, const wchar16 *baseUrl, int options, wchar16 **errMsg)
+{
+	size_t n = wlen(xml);
+	wchar16 *copy = malloc((n + 1) * 2);
+	memcpy(copy, xml, n * 2);
+	copy[n] = 0;
+	setDocument(c, copy, n, options);
+	*errMsg = NULL;
+	return c;
+}
+
+/* Without a control there is no document: the buffer is empty. */
+void XFSaveToBuffer(Control *c, wchar16 **buffer)
+{
+	*buffer = c && c->document ? bstr(c->document, c->length) : bstr_ascii("");
+}
+
+/* Puts the fragment before the closing tag of the document's root element. */
+void XFInsertXml(Control *c, const wchar16 *xml, wchar16 **errMsg)
+{
+	size_t n = wlen(xml), at = c->length;
+	wchar16 *text;
+
+	*errMsg = NULL;
+	while (at > 0 && !(c->document[at - 1] == '<' && c->document[at] == '/'))
+		at--;
+	if (at == 0)
+	{
+		*errMsg = bstr_ascii("The document has no closing tag to insert before.");
+		return;
+	}
+	at--;
+	text = malloc((c->length + n + 1) * 2);
+	memcpy(text, c->document, at * 2);
+	memcpy(text + at, xml, n * 2);
+	memcpy(text + at + n, c->document + at, (c->length - at + 1) * 2);
+	setDocument(c, text, c->length + n, c->options);
+}
+
+void XFOnIdle(Control *c)
+{
+	c->idles++;
+}
+
+static int button(Control *c, int index, wchar16 **errMsg)
+{
+	*errMsg = NULL;
+	if (index >= 0 && index < c->buttons)
+		return 1;
+	*errMsg = bstr_ascii("The toolbar has no button at this index.");
+	return 0;
+}
+
+int CtrlToolbarDeleteButton(Control *c, int index, wchar16 **errMsg)
+{
+	if (!button(c, index, errMsg))
+		return 0;
+	c->buttons--;
+	memmove(c->enabled + index, c->enabled + index + 1, (c->buttons - index) * sizeof(int));
+	memmove(c->hidden + index, c->hidden + index + 1, (c->buttons - index) * sizeof(int));
+	return 1;
+}
+
+int CtrlToolbarEnableButton(Control *c, int index, int enable, wchar16 **errMsg)
+{
+	if (!button(c, index, errMsg))
+		return 0;
+	c->enabled[index] = enable;
+	return 1;
+}
+
+int CtrlToolbarHideButton(Control *c, int index, int hide, wchar16 **errMsg)
+{
+	if (!button(c, index, errMsg))
+		return 0;
+	c->hidden[index] = hide;
+	return 1;
+}
+
+int CtrlToolbarEnableFontType(Control *c, int enable, wchar16 **errMsg)
+{
+	*errMsg = NULL;
+	c->fontTypeEnabled = enable;
+	return 1;
+}
+
+int CtrlToolbarHideFontType(Control *c, int hide, wchar16 **errMsg)
+{
+	*errMsg = NULL;
+	c->fontTypeHidden = hide;
+	return 1;
+}
+
+int CtrlToolbarEnableFontSize(Control *c, int enable, wchar16 **errMsg)
+{
+	*errMsg = NULL;
+	c->fontSizeEnabled = enable;
+	return 1;
+}
+
+int CtrlToolbarHideFontSize(Control *c, int hide, wchar16 **errMsg)
+{
+	*errMsg = NULL;
+	c->fontSizeHidden = hide;
+	return 1;
+}
+
+/* The autotext entries belong to no control: one list for the process. */
+void XFSetAutotextEntries(const wchar16 *entries)
+{
+	size_t n = wlen(entries);
+	free(autotext);
+	autotext = malloc((n + 1) * 2);
+	memcpy(autotext, entries, n * 2);
+	autotextLength = n;
+}
+
+void XFGetAutotextEntries(wchar16 **entries)
+{
+	*entries = autotext ? bstr(autotext, autotextLength) : bstr_ascii("");
+}
+
+/* User32's SetFocus: returns the window that had the focus before. */
+void *SetFocus(void *window)
+{
+	void *previous = focus;
+	focus = window;
+	return previous;
 }
