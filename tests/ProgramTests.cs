@@ -98,6 +98,29 @@ namespace Galvavio.Tests
 		}
 
 		[Fact]
+		public void EncryptionStrengthReachesTheRenderer()
+		{
+			f.Write("a.fo", Files.FO);
+			f.Run("-fo", "a.fo", "-pdf", "a.pdf", "-parameters:pdfencryptionstrength=128");
+			Assert.Contains(" encryption=128 ", f.Read("a.pdf"));
+		}
+
+		[Fact]
+		public void AListIsDetectedFileByFile()
+		{
+			f.Write("Hello1.fo", Files.FO);
+			f.Write("Hello2.fo", Files.FO);
+			f.Write("Hello3.docx", "docx");
+			f.Run("-in", "Hello1.fo;Hello2.fo;Hello3.docx", "-pdf", "HelloWorld.pdf", "-parameters:merge=true");
+			string[] headers = Array.FindAll(f.Read("HelloWorld.pdf").Split('\n'), l => l.StartsWith("RENDER"));
+			Assert.Equal(new[] { 1, 1, 5 }, Array.ConvertAll(headers, h => int.Parse(h.Substring(13, 1))));
+
+			// Without -in, the first argument is the list.
+			f.Run("Hello2.fo;Hello3.docx", "Both.pdf", "-parameters:merge=true");
+			Assert.StartsWith("RENDER input=1 ", f.Read("Both.pdf"));
+		}
+
+		[Fact]
 		public void LogFileGetsTheMessagesOfItsLevel()
 		{
 			f.Write("a.fo", Files.FO);

@@ -558,6 +558,7 @@ namespace XFDesktopEngineSample
       parameters.Password =this.password;
       parameters.PDFUserPassword = this.pdfUserPassword;
       parameters.PDFOwnerPassword = this.pdfOwnerPassword;
+      parameters.PDFEncryptionStrength = this.pdfEncryptionStrength;
 
       parameters.PrinterSettings.PrinterName = this.PrinterName;
       // The print file is only assigned when it is non-empty, so the default in PrinterSettings is
@@ -652,7 +653,7 @@ namespace XFDesktopEngineSample
     private PDFFlags  pdfOutputFlags;        
     
     private PDFPermissionFlags  pdfPermissionsFlags;    
-    private int                 pdfEncryptionStrength;
+    private int                 pdfEncryptionStrength = 40;
 
     /// <summary>
     /// The parallel resolver is the default, and only useresolverthread or referenceresolvertype

@@ -99,7 +99,8 @@ namespace XFDesktopEngineSample
                         else
                         {
                             inFile = args[i + 1];
-                            cmd.inputFormat = detectInputFormat(inFile);
+                            // A ';' separated list stays Unknown, so the render loop detects each file.
+                            cmd.inputFormat = inFile.IndexOf(';') != -1 ? Engine.InputFormat.Unknown : detectInputFormat(inFile);
                             isInputFileSpecified = true;
                             args[i] = string.Empty;
                             args[i + 1] = string.Empty;
@@ -113,7 +114,7 @@ namespace XFDesktopEngineSample
                     // was found. It is blanked so the output fallback below does not reuse it.
                     inFile = args[0];
                     args[0] = string.Empty;
-                    cmd.inputFormat = detectInputFormat(inFile);
+                    cmd.inputFormat = inFile.IndexOf(';') != -1 ? Engine.InputFormat.Unknown : detectInputFormat(inFile);
                 }
 
                 // This only reports the problem. Processing continues, and a later step throws
