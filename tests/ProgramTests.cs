@@ -75,6 +75,27 @@ namespace Galvavio.Tests
 		}
 
 		[Fact]
+		public void SaxonRunsAStylesheetOnTheInputStrippedOfWhitespace()
+		{
+			f.Write("d.xml", "<greeting>\n  <name>World</name>\n</greeting>");
+			f.Write("t.xsl", Files.XSL.Replace(" on <xsl:value-of", " #<xsl:value-of select=\"count(greeting/node())\"/> on <xsl:value-of"));
+			f.Run("-xml", "d.xml", "-xsl", "t.xsl", "-pdf", "o.pdf", "-parameters:xsltengine=SAXON;xsltparameters=(who,saxon)");
+			Assert.StartsWith("RENDER input=1 ", f.Read("o.pdf"));
+			Assert.Contains("Hello World from saxon #1 on " + DateTime.Now.ToString("yyyy-MM-dd"), f.Read("o.pdf"));
+		}
+
+		[Fact]
+		public void SaxonRunsAFormTemplate()
+		{
+			f.Write("d.xml", Files.XML);
+			f.Write("t.xfd", Files.XFD);
+			f.Run("-xml", "d.xml", "-xsl", "t.xfd", "-pdf", "o.pdf", "-parameters:xsltengine=SAXON;languageid=en");
+			Assert.StartsWith("RENDER input=1 ", f.Read("o.pdf"));
+			Assert.Contains("Hello World", f.Read("o.pdf"));
+			Assert.DoesNotContain("Bonjour", f.Read("o.pdf"));
+		}
+
+		[Fact]
 		public void MergeAppendsEveryInputInOneContext()
 		{
 			f.Write("a.fo", Files.FO);
