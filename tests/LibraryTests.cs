@@ -57,7 +57,8 @@ namespace Galvavio.Tests
 		{
 			Exception e = Assert.Throws<Exception>(() => Render(Files.FO, new RenderingParameters()));
 			Assert.Equal("No output format was given.", e.Message);
-			Assert.Throws<Exception>(() => new Engine().Render((IDataSource)null, new MemoryStream(), Pdf()));
+			e = Assert.Throws<Exception>(() => new Engine().Render((IDataSource)null, new MemoryStream(), Pdf()));
+			Assert.Equal("No input data specified.", e.Message);
 		}
 
 		[Fact]
