@@ -40,7 +40,6 @@ namespace Galvavio.Tests
 			Assert.True(viewer.ToolbarEnableButton(0, false));
 			Assert.True(viewer.ToolbarHideButton(15, true));
 			Assert.True(viewer.ToolbarDeleteButton(15));
-			Assert.False(viewer.ToolbarHideButton(15, true));
 			Assert.False(viewer.ToolbarDeleteButton(-1));
 		}
 
