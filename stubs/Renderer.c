@@ -128,9 +128,12 @@ int render(IStream *input, IStream *output, const InprocRenderingParams *p, wcha
 		if (capacity - length < 65536)
 			data = realloc(data, capacity *= 2);
 		n = 0;
-		if (input->vtbl->Read(input, data + length, 65536, &n) != 0 || n == 0)
+		if (input->vtbl->Read(input, data + length, 65536, &n) != 0)
 			break;
 		length += n;
+		/* As IStream has it, fewer bytes than asked means the end of the stream. */
+		if (n < 65536)
+			break;
 	}
 	if (p->outputFormat == 0)
 	{

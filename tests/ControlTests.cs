@@ -91,6 +91,24 @@ namespace Galvavio.Tests
 			Assert.Equal("today", read["Date"]);
 		}
 
+		[Fact]
+		public void DisposedControlsGetNoMoreIdleCalls()
+		{
+			foreach (Control control in new Control[] { new XFViewerCtrl(), new XFEditorCtrl() })
+			{
+				FieldInfo lastIdle = control.GetType().GetField("lastIdle", BindingFlags.NonPublic | BindingFlags.Instance);
+				Show(control);
+				lastIdle.SetValue(control, DateTime.MinValue);
+				Application.RaiseIdle(EventArgs.Empty);
+				Assert.NotEqual(DateTime.MinValue, lastIdle.GetValue(control));
+
+				control.FindForm().Dispose();
+				lastIdle.SetValue(control, DateTime.MinValue);
+				Application.RaiseIdle(EventArgs.Empty);
+				Assert.Equal(DateTime.MinValue, lastIdle.GetValue(control));
+			}
+		}
+
 		[DllImport("libGalvavioRenderer.so")]
 		static extern IntPtr SetFocus(IntPtr window);
 

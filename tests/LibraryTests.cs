@@ -52,6 +52,25 @@ namespace Galvavio.Tests
 			Assert.EndsWith("\n" + input, output);
 		}
 
+		/// <summary>
+		/// A stream that gives at most five bytes a read, as a network or compressed stream may.
+		/// </summary>
+		class Trickle : MemoryStream
+		{
+			public Trickle(string text) : base(Encoding.UTF8.GetBytes(text)) {}
+
+			public override int Read(byte[] buffer, int offset, int count)
+			{
+				return base.Read(buffer, offset, Math.Min(count, 5));
+			}
+		}
+
+		[Fact]
+		public void RenderReadsAStreamThatGivesLessThanAsked()
+		{
+			Assert.EndsWith("\n" + Files.FO, Render(new XmlDataSource(new Trickle(Files.FO), Engine.InputFormat.XSLFO), Pdf()));
+		}
+
 		[Fact]
 		public void RenderRefusesWhatTheRendererRefuses()
 		{
@@ -82,6 +101,8 @@ namespace Galvavio.Tests
 			p.Template.XsltParameters = new Hashtable();
 			p.Template.XsltParameters["who"] = "older";
 			Assert.Contains("from older on", Render(Files.XML, p));
+			// The table moved by the first render does not count as set twice.
+			Assert.Contains("from older on", Render(Files.XML, p));
 			p.Template.Parameters = new Hashtable();
 			Assert.Contains("Template.XsltParameters is obsolete", Assert.Throws<Exception>(() => Render(Files.XML, p)).Message);
 		}
@@ -108,6 +129,22 @@ namespace Galvavio.Tests
 			parameters["who"] = "a stream";
 			p.Template = new LocalDocumentTemplate(Text(Files.XSL), parameters, Engine.XsltEngine.DotNet20, "", null);
 			Assert.Contains("Hello World from a stream on ", Render(Files.XML, p));
+
+			// The date parameters keep their fixed form whatever the culture's separators or calendar.
+			System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			foreach (string name in new string[] { "fi-FI", "th-TH" })
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(name);
+				try
+				{
+					p.Template = new LocalDocumentTemplate(Text(Files.XSL), null, Engine.XsltEngine.DotNet20, "", null);
+					Assert.Matches("on " + DateTime.Now.Year + @"-\d\d-\d\d at " + DateTime.UtcNow.Year + @"-\d\d-\d\dT\d\d:\d\d:\d\d<", Render(Files.XML, p));
+				}
+				finally
+				{
+					System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+				}
+			}
 
 			p.Template = new LocalDocumentTemplate(Text(Files.XFD), null, Engine.XsltEngine.DotNet20, "", null);
 			string output = Render(Files.XML, p);

@@ -37,7 +37,7 @@ namespace Galvavio.Ultrascale
 		}
 
 		/// <summary>
-		/// Engine moves this into Parameters when Parameters is unset, and throws if both are set.
+		/// Engine moves this into Parameters when Parameters is unset, and throws if both are set to different tables.
 		/// </summary>
 		[EditorBrowsable(EditorBrowsableState.Never), Browsable(false), Obsolete]
 		public Hashtable XsltParameters;

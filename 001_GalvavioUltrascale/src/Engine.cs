@@ -270,8 +270,7 @@ namespace Galvavio.Ultrascale
 
 
 		/// <summary>
-		/// The stack trace is logged before rethrowing, because "throw e" replaces it with one
-		/// starting at this method.
+		/// The stack trace is logged before rethrowing.
 		/// </summary>
 		public void Render(IDataSource dataSource, System.IO.Stream outputStream, RenderingParameters parameters, ref OutputInformation info)
 		{
@@ -284,7 +283,7 @@ namespace Galvavio.Ultrascale
 				Log.Error("Error: " + e.Message);
 				Log.Error("----------------------------------------------------------");
 				Log.Error(e.StackTrace);
-				throw e;
+				throw;
 			}
 		}
 
@@ -433,15 +432,15 @@ namespace Galvavio.Ultrascale
 					p.Template = new ServerDocumentTemplate(p.ServerTemplateID, p.XsltParameters, p.LanguageID);
 				}
 			}
-			// Obsolete XsltParameters are moved only when Parameters is unset. Setting both is
-			// rejected.
+			// Obsolete XsltParameters are moved only when Parameters is unset. Setting both to
+			// different tables is rejected; the same table, as left by an earlier render, is not.
 			if (p.Template != null && p.Template.XsltParameters != null)
 			{
 				if (p.Template.Parameters == null)
 				{
 					p.Template.Parameters = p.Template.XsltParameters;
 				}
-				else
+				else if (p.Template.Parameters != p.Template.XsltParameters)
 				{
 					throw new System.Exception("Template.XsltParameters is obsolete. Use only Template.Parameters to pass parameters to a template.");
 				}
@@ -532,7 +531,7 @@ namespace Galvavio.Ultrascale
 			catch(Exception ex)
 			{
 				Log.Error(ex);
-				throw ex;
+				throw;
 			}
 			finally
 			{

@@ -15,7 +15,7 @@ namespace Galvavio.Ultrascale
         const int STREAM_SEEK_END = 2;
 
         private System.IO.Stream netStream;
-        private int pos;
+        private long pos;
 
         public IStreamImpl(System.IO.Stream netStream)
         {
@@ -44,11 +44,14 @@ namespace Galvavio.Ultrascale
 
         /// <summary>
         /// pcbRead may be zero, in which case no count is written. Returning fewer bytes than cb
-        /// tells the caller the end has been reached.
+        /// tells the caller the end has been reached, so a wrapped stream that returns less than
+        /// asked before its end is read again until cb bytes or the end.
         /// </summary>
         public void Read(byte[] pv, int cb, IntPtr pcbRead)
         {
-            int read = this.netStream.Read(pv, 0, cb);
+            int read = 0, n;
+            while (read < cb && (n = this.netStream.Read(pv, read, cb - read)) > 0)
+                read += n;
             cb = cb + (int)read;
             if (pcbRead != IntPtr.Zero)
             {
@@ -70,13 +73,13 @@ namespace Galvavio.Ultrascale
             switch (dwOrigin)
             {
                 case STREAM_SEEK_SET:
-                    this.pos = (int)this.netStream.Seek(dlibMove, System.IO.SeekOrigin.Begin);
+                    this.pos = this.netStream.Seek(dlibMove, System.IO.SeekOrigin.Begin);
                     break;
                 case STREAM_SEEK_CUR:
-                    this.pos = (int)this.netStream.Seek(dlibMove, System.IO.SeekOrigin.Current);
+                    this.pos = this.netStream.Seek(dlibMove, System.IO.SeekOrigin.Current);
                     break;
                 case STREAM_SEEK_END:
-                    this.pos = (int)this.netStream.Seek(dlibMove, System.IO.SeekOrigin.End);
+                    this.pos = this.netStream.Seek(dlibMove, System.IO.SeekOrigin.End);
                     break;
                 default:
                     throw new Exception("Invalid seek origin.");

@@ -3,6 +3,7 @@ using System.IO;
 using System.Xml;
 using System.Reflection;
 using System.Collections;
+using System.Globalization;
 using Galvavio.Ultrascale.NET.Internal;
 
 namespace Galvavio.Ultrascale
@@ -113,7 +114,7 @@ namespace Galvavio.Ultrascale
 			// through to the path check, which returns false for a null path.
 			if (this.templateStream != null && isXFDStream(this.templateStream))
 			{
-				xsltStream = convertor.convert(this.templateStream);
+				xsltStream = convertor.convert(this.templateStream, this.LanguageID);
 			}
 			else
 			{
@@ -132,7 +133,7 @@ namespace Galvavio.Ultrascale
 				{
 					// Date parameters are added only for stylesheet runs. Both values come from
 					// one clock reading, so local and UTC describe the same instant. A local time
-					// of 14:05:09 gives XFCrtLocalTime "14:05:09".
+					// of 14:05:09 gives XFCrtLocalTime "14:05:09", in any culture.
 					System.DateTime dt		= System.DateTime.Now;
 					System.DateTime dtUTC	= dt.ToUniversalTime();
 
@@ -146,28 +147,28 @@ namespace Galvavio.Ultrascale
 					// Caller-supplied values with the same key are never overwritten.
 					if (!Parameters.ContainsKey("XFCrtLocalDate"))
 					{
-						Parameters.Add("XFCrtLocalDate", string.Format("{0:yyyy-MM-dd}", dt));
+						Parameters.Add("XFCrtLocalDate", string.Format(CultureInfo.InvariantCulture, "{0:yyyy-MM-dd}", dt));
 					}
 					if (!Parameters.ContainsKey("XFCrtLocalTime"))
 					{
-						Parameters.Add("XFCrtLocalTime", string.Format("{0:HH:mm:ss}", dt));
+						Parameters.Add("XFCrtLocalTime", string.Format(CultureInfo.InvariantCulture, "{0:HH:mm:ss}", dt));
 					}
 					if (!Parameters.ContainsKey("XFCrtLocalDateTime"))
 					{
-						Parameters.Add("XFCrtLocalDateTime", string.Format("{0:yyyy-MM-dd}T{0:HH:mm:ss}", dt));
+						Parameters.Add("XFCrtLocalDateTime", string.Format(CultureInfo.InvariantCulture, "{0:yyyy-MM-dd}T{0:HH:mm:ss}", dt));
 					}
 
 					if (!Parameters.ContainsKey("XFCrtUTCDate"))
 					{
-						Parameters.Add("XFCrtUTCDate", string.Format("{0:yyyy-MM-dd}", dtUTC));
+						Parameters.Add("XFCrtUTCDate", string.Format(CultureInfo.InvariantCulture, "{0:yyyy-MM-dd}", dtUTC));
 					}
 					if (!Parameters.ContainsKey("XFCrtUTCTime"))
 					{
-						Parameters.Add("XFCrtUTCTime", string.Format("{0:HH:mm:ss}", dtUTC));
+						Parameters.Add("XFCrtUTCTime", string.Format(CultureInfo.InvariantCulture, "{0:HH:mm:ss}", dtUTC));
 					}
 					if (!Parameters.ContainsKey("XFCrtUTCDateTime"))
 					{
-						Parameters.Add("XFCrtUTCDateTime", string.Format("{0:yyyy-MM-dd}T{0:HH:mm:ss}", dtUTC));
+						Parameters.Add("XFCrtUTCDateTime", string.Format(CultureInfo.InvariantCulture, "{0:yyyy-MM-dd}T{0:HH:mm:ss}", dtUTC));
 					}
 				}
 			}

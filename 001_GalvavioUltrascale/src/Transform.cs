@@ -21,7 +21,7 @@ namespace Galvavio.Ultrascale
             xslStream.Seek(0, SeekOrigin.Begin);
             XFD2XSLConvertor convTool = new XFD2XSLConvertor();
 
-            Stream oStm = convTool.convert( xfdStream );
+            Stream oStm = convTool.convert( xfdStream, languageID );
 
             writeStreamToStream(oStm, xslStream);
             xslStream.Seek(0, SeekOrigin.Begin);

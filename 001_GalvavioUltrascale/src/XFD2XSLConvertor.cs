@@ -31,7 +31,7 @@ namespace Galvavio.Ultrascale
 			}
 		}
 
-		private Stream convert(Stream xfdStream, string languageID)
+		internal Stream convert(Stream xfdStream, string languageID)
 		{
 			XmlDocument xfd = new XmlDocument();
 			xfd.PreserveWhitespace = true;

@@ -21,8 +21,8 @@ namespace XFDesktopEngineSample
                 return;
             }
 
-            // The exit status returned by render is not passed on from Main.
-            render(args);
+            // The exit status returned by render is the program's.
+            Environment.ExitCode = render(args);
         }
 
         /// <summary>

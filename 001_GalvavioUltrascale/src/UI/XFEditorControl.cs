@@ -100,6 +100,10 @@ namespace Galvavio.Ultrascale.UI
 			{
 				string errorInformation;
 				Imports.XFInsertXml(ctrl, xml, out errorInformation);
+				if (errorInformation != null && errorInformation.Length > 0)
+				{
+					throw new System.Exception("Cannot insert XML: " + errorInformation);
+				}
 			}
 		}
 
@@ -397,7 +401,8 @@ namespace Galvavio.Ultrascale.UI
 		{
 			get
 			{
-				if (DesignMode)
+				// Before Load there is no native control, and so no document, yet.
+				if (DesignMode || ctrl == IntPtr.Zero)
 				{
 					return "";
 				}
@@ -477,6 +482,8 @@ namespace Galvavio.Ultrascale.UI
 				{
 					components.Dispose();
 				}
+				// The static Idle event would otherwise keep this control alive and calling.
+				Application.Idle -= new EventHandler(XFEditorCtrl_OnIdle);
 			}
 
 			base.Dispose(disposing);

@@ -256,6 +256,8 @@ namespace Galvavio.Ultrascale.UI
 				{
 					components.Dispose();
 				}
+				// The static Idle event would otherwise keep this control alive and calling.
+				Application.Idle -= new EventHandler(XFViewerCtrl_OnIdle);
 			}
 
 			base.Dispose(disposing);

@@ -15,7 +15,7 @@ namespace Galvavio.Ultrascale
 		private const int STREAM_SEEK_END = 2;
 
 		private Stream netStream;
-		private int pos;
+		private long pos;
 		public IStreamImpl(Stream netStream)
 		{
 			this.netStream = netStream;
@@ -46,7 +46,11 @@ namespace Galvavio.Ultrascale
 
 		public void Read(byte[] pv, int cb, IntPtr pcbRead)
 		{
-			int n = netStream.Read(pv, 0, cb);
+			// Fewer bytes than cb means the end, so a stream that returns less before its end is
+			// read again.
+			int n = 0, read;
+			while (n < cb && (read = netStream.Read(pv, n, cb - n)) > 0)
+				n += read;
 			pos += n;
 
 			if (pcbRead != IntPtr.Zero)
@@ -65,13 +69,13 @@ namespace Galvavio.Ultrascale
 			switch (dwOrigin)
 			{
 				case STREAM_SEEK_SET:
-					pos = (int)netStream.Seek(dlibMove, SeekOrigin.Begin);
+					pos = netStream.Seek(dlibMove, SeekOrigin.Begin);
 					break;
 				case STREAM_SEEK_CUR:
-					pos = (int)netStream.Seek(dlibMove, SeekOrigin.Current);
+					pos = netStream.Seek(dlibMove, SeekOrigin.Current);
 					break;
 				case STREAM_SEEK_END:
-					pos = (int)netStream.Seek(dlibMove, SeekOrigin.End);
+					pos = netStream.Seek(dlibMove, SeekOrigin.End);
 					break;
 				default:
 					throw new Exception("Invalid seek origin.");
