@@ -493,11 +493,11 @@ namespace Galvavio.Ultrascale
 
 				// Start position of the output, restored afterwards so the result can be read from
 				// where writing began.
-				long outputs = 0;
+				long outputStart = 0;
 				if (outputStream != null)
 				{
 					if (outputStream.CanSeek)
-						outputs = outputStream.Position;
+						outputStart = outputStream.Position;
 				}
 
 				XmlDataSource data = preprocessInputData(dataSource, parameters);
@@ -523,7 +523,7 @@ namespace Galvavio.Ultrascale
 
 						if (restore)
 						{
-							outputStream.Seek(outputs, SeekOrigin.Begin);
+							outputStream.Seek(outputStart, SeekOrigin.Begin);
 						}
 					}
 				}

@@ -408,69 +408,69 @@ namespace XFDesktopEngineSample
             break;
           case "htmlpagewidth":
             // The HTML size and margin values are lower-cased and stored without any format check.
-            htmlInptSettings.PageWidth = splitParam[1].ToLower();
+            htmlInputSettings.PageWidth = splitParam[1].ToLower();
             break;
           case "htmlpageheight":
-            htmlInptSettings.PageHeight = splitParam[1].ToLower();
+            htmlInputSettings.PageHeight = splitParam[1].ToLower();
             break;
           case "htmlpagemargintop":
-            htmlInptSettings.PageMarginTop = splitParam[1].ToLower();
+            htmlInputSettings.PageMarginTop = splitParam[1].ToLower();
             break;
           case "htmlpagemarginleft":
-            htmlInptSettings.PageMarginLeft = splitParam[1].ToLower();
+            htmlInputSettings.PageMarginLeft = splitParam[1].ToLower();
             break;
           case "htmlpagemarginright":
-            htmlInptSettings.PageMarginRight = splitParam[1].ToLower();
+            htmlInputSettings.PageMarginRight = splitParam[1].ToLower();
             break;
           case "htmlpagemarginbottom":
-            htmlInptSettings.PageMarginBottom = splitParam[1].ToLower();
+            htmlInputSettings.PageMarginBottom = splitParam[1].ToLower();
             break;
           case "htmlpageheadermargin":
-            htmlInptSettings.PageHeaderMargin = splitParam[1].ToLower();
+            htmlInputSettings.PageHeaderMargin = splitParam[1].ToLower();
             break;
           case "htmlpagefootermaring":
-            htmlInptSettings.PageFooterMargin = splitParam[1].ToLower();
+            htmlInputSettings.PageFooterMargin = splitParam[1].ToLower();
             break;
           case "htmlshowpagenumber":
             // Any value other than "true" (ignoring case) turns the setting off, unlike merge,
             // which only ever switches on.
             if(splitParam[1].ToLower() == "true")
-              htmlInptSettings.ShowPageNumber = true;
+              htmlInputSettings.ShowPageNumber = true;
             else
-              htmlInptSettings.ShowPageNumber = false;
+              htmlInputSettings.ShowPageNumber = false;
             break;
           case "htmlshowtitle":
             if(splitParam[1].ToLower() == "true")
-              htmlInptSettings.ShowTitle = true;
+              htmlInputSettings.ShowTitle = true;
             else
-              htmlInptSettings.ShowTitle = false;
+              htmlInputSettings.ShowTitle = false;
             break;
           case "htmlgeneratehtmltag":
             if(splitParam[1].ToLower() == "true")
-              htmlOuptSettings.GenerateHtmlDocument = true;
+              htmlOutputSettings.GenerateHtmlDocument = true;
             else
-              htmlOuptSettings.GenerateHtmlDocument = false;
+              htmlOutputSettings.GenerateHtmlDocument = false;
             break;
           case "htmlusefixedbodywidth":
             if(splitParam[1].ToLower() == "true")
-              htmlOuptSettings.UseFixedBodyWidth = true;
+              htmlOutputSettings.UseFixedBodyWidth = true;
             else
-              htmlOuptSettings.UseFixedBodyWidth = false;
+              htmlOutputSettings.UseFixedBodyWidth = false;
             break;
           case "htmlhidestaticcontent":
             if(splitParam[1].ToLower() == "true")
-              htmlOuptSettings.HideStaticContent = true;
+              htmlOutputSettings.HideStaticContent = true;
             else
-              htmlOuptSettings.HideStaticContent = false;
+              htmlOutputSettings.HideStaticContent = false;
             break;
           case "renderedimagesbaseurl":
-            htmlOuptSettings.RenderedImagesBaseUrl = splitParam[1];
+            htmlOutputSettings.RenderedImagesBaseUrl = splitParam[1];
             if (printInfo)
               Console.Out.WriteLine("Rendered images base url set to {0}", splitParam[1]);
             break;
 
           case "renderedimagesoutputfolder":
-            htmlOuptSettings.RenderedImagesOutputFolder = splitParam[1];
+            htmlOutputSettings.RenderedImagesOutputFolder = splitParam[1];
            if (printInfo)
               Console.Out.WriteLine("Rendered images output folder set to {0}", splitParam[1]);
             break;
@@ -570,8 +570,8 @@ namespace XFDesktopEngineSample
       parameters.PDFImageCompression = pdfImageCompression;
       // The HTML settings objects are handed over by reference. Later Parse calls will modify the
       // objects that the returned parameters hold.
-      parameters.HtmlInputSettings = htmlInptSettings;
-      parameters.HtmlOutputSettings = htmlOuptSettings;
+      parameters.HtmlInputSettings = htmlInputSettings;
+      parameters.HtmlOutputSettings = htmlOutputSettings;
       parameters.PageIdx = pageIdx;
 
       // Each call with the merge flag set asks the engine for a fresh merge context ID. Two calls
@@ -690,8 +690,8 @@ namespace XFDesktopEngineSample
     
     private PDFImageCompression pdfImageCompression = PDFImageCompression.JPEG;
 
-    private HtmlInputSettings htmlInptSettings = new HtmlInputSettings();
-    private HtmlOutputSettings htmlOuptSettings = new HtmlOutputSettings();
+    private HtmlInputSettings htmlInputSettings = new HtmlInputSettings();
+    private HtmlOutputSettings htmlOutputSettings = new HtmlOutputSettings();
 
     /// <summary>
     /// Entries are added across Parse calls and are never removed.

@@ -425,14 +425,14 @@ namespace XFDesktopEngineSample
                 for (int i = 0; i != inFiles.Length; i++)
                 {
                     // default output file
-                    string outFile2 = outFile;
+                    string documentOutFile = outFile;
 
                     // only adjust the output file name if the user did not explicitly set the output
                     if (isDefaultOutputFormat)
                     {
                         // Without merging and without an explicit output, each input gets its own
                         // PDF beside it, e.g. "x.fo;y.docx" renders to "x.pdf" and "y.pdf".
-                        outFile2 = System.IO.Path.ChangeExtension(inFiles[i], ".pdf");
+                        documentOutFile = System.IO.Path.ChangeExtension(inFiles[i], ".pdf");
                     }
 
                     // input file name and directory
@@ -441,7 +441,7 @@ namespace XFDesktopEngineSample
 
                     // set document ids for merge context shared cache
                     rp.InputBytesID = System.IO.Path.GetFileName(localInFile);
-                    rp.OutputBytesID = System.IO.Path.GetFileName(outFile2);
+                    rp.OutputBytesID = System.IO.Path.GetFileName(documentOutFile);
 
                     rp.BaseUrl = baseUrl;
 
@@ -459,7 +459,7 @@ namespace XFDesktopEngineSample
                     // rp is shared by all inputs, so once the output format is set here or by the
                     // parameters, it stays the same for every later file in the loop.
                     if (rp.OutputFormat == Engine.OutputFormat.Unknown)
-                        rp.OutputFormat = detectOutputFormat(outFile2);
+                        rp.OutputFormat = detectOutputFormat(documentOutFile);
 
                     // check whether this is the last document to be added into a group
                     if (isMergeOperation && i == inFiles.Length - 1)
@@ -467,9 +467,9 @@ namespace XFDesktopEngineSample
 
                     // print output
                     if (isMergeOperation)
-                        Console.Out.WriteLine("Adding '{0}' into '{1}'", localInFile, outFile2);
+                        Console.Out.WriteLine("Adding '{0}' into '{1}'", localInFile, documentOutFile);
                     else
-                        Console.Out.WriteLine("Rendering '{0}' to '{1}'", localInFile, outFile2);
+                        Console.Out.WriteLine("Rendering '{0}' to '{1}'", localInFile, documentOutFile);
 
                     // Wall-clock timing, which includes engine creation and file opening as well
                     // as rendering.
@@ -481,7 +481,7 @@ namespace XFDesktopEngineSample
                     // render/spool the data source
                     if (rp.PrinterSettings.PrinterName.Length == 0)
                         using (outStream = new System.IO.FileStream(
-                            outFile2, (i == 0 || isMergeOperation == false) ? System.IO.FileMode.Create : System.IO.FileMode.Append, System.IO.FileAccess.Write))
+                            documentOutFile, (i == 0 || isMergeOperation == false) ? System.IO.FileMode.Create : System.IO.FileMode.Append, System.IO.FileAccess.Write))
                             engine.Render(ds, outStream, rp);
                     else
                         engine.Render(ds, outStream, rp);

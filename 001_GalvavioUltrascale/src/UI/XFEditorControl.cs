@@ -319,10 +319,10 @@ namespace Galvavio.Ultrascale.UI
 		{
 			get
 			{
-				Hashtable autotehtData = new Hashtable();
+				Hashtable autotextData = new Hashtable();
 				if (DesignMode)
 				{
-					return autotehtData;
+					return autotextData;
 				}
 
 				string data = String.Empty;
@@ -347,11 +347,11 @@ namespace Galvavio.Ultrascale.UI
 						string expression = entryLine.Substring(equalIndex + 1, entryLine.Length - (equalIndex + 1));
 
 						// For duplicate helpers the later line wins.
-						autotehtData[helper] = expression;
+						autotextData[helper] = expression;
 					}
 				}
 
-				return autotehtData;
+				return autotextData;
 			}
 
 			set
