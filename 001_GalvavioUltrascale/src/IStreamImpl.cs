@@ -52,7 +52,6 @@ namespace Galvavio.Ultrascale
             int read = 0, n;
             while (read < cb && (n = this.netStream.Read(pv, read, cb - read)) > 0)
                 read += n;
-            cb = cb + (int)read;
             if (pcbRead != IntPtr.Zero)
             {
                 Marshal.WriteInt32(pcbRead, read);

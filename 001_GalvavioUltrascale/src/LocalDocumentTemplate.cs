@@ -296,9 +296,6 @@ namespace Galvavio.Ultrascale
 		{
 			// rewind stream
 			s.Seek(0, SeekOrigin.Begin);
-			// This is always zero after the rewind, so the stream is left at its start rather than
-			// where the caller had it.
-			long currentPos = s.Position;
 
 			// The reader is not disposed, because that would close the stream. It reads ahead, so
 			// the position must be reset afterwards.
@@ -308,8 +305,8 @@ namespace Galvavio.Ultrascale
 			// Unfilled slots stay '\0' and cannot match the tag.
 			string chunk = new string(c);
 
-			// restore stream position
-			s.Seek(currentPos, SeekOrigin.Begin);
+			// Rewound again, so the stream is left at its start rather than where the caller had it.
+			s.Seek(0, SeekOrigin.Begin);
 
 
 			int i = chunk.IndexOf("<xfd:document");

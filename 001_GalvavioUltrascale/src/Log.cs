@@ -37,7 +37,7 @@ namespace Galvavio.Ultrascale
                 if (logLevel != LogLevel.None)
                 {
                     if(this.logFile == null || this.logFile == "")
-                        this.logFile = GetDefaultLogFile(); ;
+                        this.logFile = GetDefaultLogFile();
                 }
             }
         }
@@ -77,9 +77,8 @@ namespace Galvavio.Ultrascale
             // The date is taken when the path is built, so a process keeps writing to the same
             // file after midnight.
             DateTime now = DateTime.Now;
-            string fname = String.Format("{0}\\Galvavio\\Log\\{1}-{2}-{3,2:00}-{4,2:00}.log",
+            return String.Format("{0}\\Galvavio\\Log\\{1}-{2}-{3,2:00}-{4,2:00}.log",
                 folder, baseName, now.Year, now.Month, now.Day );
-            return fname;
         }
     }
 
@@ -137,9 +136,7 @@ namespace Galvavio.Ultrascale
             try
             {
                 int processId = System.Diagnostics.Process.GetCurrentProcess().Id;
-                int threadId = 0;
-                
-                threadId = System.Threading.Thread.CurrentThread.ManagedThreadId;
+                int threadId = System.Threading.Thread.CurrentThread.ManagedThreadId;
 
                 DateTime now = DateTime.Now;
                 // Process 412 and thread 7 at 9:05:03 give the prefix "0412/0007-09:05:03 - ".

@@ -366,9 +366,6 @@ namespace Galvavio.Ultrascale.UI
 				StringBuilder helpers = new StringBuilder();
 
 
-				// Throws NullReferenceException when value is null, before anything is sent.
-				value.ToString();
-
 				foreach (string helper in value.Keys)
 				{
 					string helpervalue = helper;

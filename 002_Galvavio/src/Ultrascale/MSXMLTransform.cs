@@ -98,7 +98,7 @@ namespace Galvavio.Ultrascale
 
 				srcXSLTemplate = new MSXML2.XSLTemplateClass();
 
-				srcXSLTemplate.stylesheet = (MSXML2.IXMLDOMNode)xslDoc;
+				srcXSLTemplate.stylesheet = xslDoc;
 
 				srcXSLProcessor = srcXSLTemplate.createProcessor();
 
